@@ -1,0 +1,242 @@
+using IXVEVO.SupportFramework.Common.Utilities;
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+
+namespace BelnoBex.Utils
+{
+    public class HPPTUXMLLogging
+    {
+        private static readonly string xmlLogPath = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\" + CommonUtils.GetHPPath() + "\\HP Support Framework\\Logs\\Application\\BelnoBex";
+        private static readonly string xmlLogFile = xmlLogPath + "\\BelnoBexLogFile.xml";
+
+        public enum LogType
+        {
+            Error,
+            FatalError
+        }
+
+        public enum LogXMLElementName
+        {
+            PrintSpooler
+        }
+
+        public enum LogXMLInternalCode
+        {
+            A0,
+            A1,
+            A2,
+            A3
+        }
+
+        public static void AddErrorLog(LogXMLElementName element, LogType type, string message, string recomendation, LogXMLInternalCode internalCode)
+        {
+            XmlDocument xmlTest = new XmlDocument();
+            xmlTest.XmlResolver = null;
+            try
+            {
+                xmlTest.Load(xmlLogFile);
+                //This is where we add the based node
+                XmlNode nodeTest = xmlTest.SelectSingleNode("/BelnoBex-Log/" + element);
+                var nodeChild = xmlTest.CreateElement(type.ToString());
+
+                XmlAttribute internalCodeAtt = xmlTest.CreateAttribute("internalErrorCode");
+                internalCodeAtt.Value = internalCode.ToString();
+                nodeChild.Attributes.Append(internalCodeAtt);
+
+                var recomendationAtt = xmlTest.CreateAttribute("recomendation");
+                recomendationAtt.Value = recomendation;
+                nodeChild.Attributes.Append(recomendationAtt);
+
+                var messageAtt = xmlTest.CreateAttribute("message");
+                messageAtt.Value = message;
+                nodeChild.Attributes.Append(messageAtt);
+
+                nodeTest.AppendChild(nodeChild);
+                xmlTest.Save(xmlLogFile);
+            }
+            catch(Exception ex)
+            {
+                if (DebugLog.IsDebug)
+                {
+                    DebugLog.LogDebugMessage("exception in DetectLogging(): " + System.Environment.NewLine + ex.ToString());
+                }
+            }
+        }
+
+        public static void CreateXMLLog()
+        {
+            try
+            {
+                XmlDocument xmlTest = new XmlDocument();
+
+                //This Creates the root node.
+                XmlNode root = xmlTest.CreateElement("BelnoBex-Log");
+                xmlTest.AppendChild(root);
+
+                //This Creates the base node
+                XmlNode nodeBase = xmlTest.CreateElement(LogXMLElementName.PrintSpooler.ToString());
+                root.AppendChild(nodeBase);
+
+                CreateXMLLogDirectory();
+
+                //USed to save the log file.
+                xmlTest.Save(xmlLogFile);
+            }
+            catch (Exception ex)
+            {
+                if (DebugLog.IsDebug)
+                {
+                    DebugLog.LogDebugMessage("exception in CreateXMLLog: " + System.Environment.NewLine + ex.ToString());
+                }
+            }
+        }
+
+        public static string ReadXML(int executionTime, StateDataHandler sdHandler)
+        {
+            XmlTextReader reader = new XmlTextReader(xmlLogFile);
+            reader.XmlResolver = null;
+            StringBuilder tmpStr = new StringBuilder("");
+            int counter = 0;
+
+            while (reader.Read())
+            {
+                var type = reader.NodeType;
+
+                if (type == XmlNodeType.Element && reader.Name.ToLower().Contains("error"))
+                {
+                    counter = counter + 1;
+                    tmpStr.Append("\n");
+                    tmpStr.Append(counter + ". ");
+
+                    CustomMessage customMessage = new CustomMessage();
+                    while (reader.MoveToNextAttribute())
+                    {
+                        if (reader.Name == "internalErrorCode")
+                        {
+                            tmpStr.Append("[" + reader.Value + "]");
+                            if (!reader.Value.ToUpper().Contains("NA"))
+                            {
+                                CommonUtils.ReportingAgent.AddTracking(0, DataReporting.InternalReportAttribute.p2, " " + executionTime + "-[" + reader.Value + "]");
+                                customMessage.code = reader.Value;
+                            }
+                        }
+                        else if (reader.Name == "recomendation" && reader.Value != "")
+                        {
+                            tmpStr.Append(" - " + reader.Value + ".");
+                            customMessage.message = reader.Value;
+                        }
+                    }
+                    if (!String.IsNullOrEmpty(customMessage.code) && !String.IsNullOrEmpty(customMessage.message))
+                    {
+                        sdHandler.AddCustomMessage(customMessage.code, customMessage.message);
+                    }
+                }
+            }
+            return tmpStr.ToString();
+        }
+
+        private static void CreateXMLLogDirectory()
+        {
+            try
+            {
+                if (!Directory.Exists(xmlLogPath))
+                {
+                    Directory.CreateDirectory(xmlLogPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (DebugLog.IsDebug)
+                {
+                    DebugLog.LogDebugMessage("exception in CreateXMLLogDirectory(): " + System.Environment.NewLine + ex.ToString());
+                }
+            }
+        }
+
+        public static void DeleteXMLLog()
+        {
+            try
+            {
+                if (DetectLogging())
+                {
+                    if (Directory.Exists(xmlLogPath))
+                    {
+                        if (File.Exists(xmlLogFile))
+                        {
+                            File.Delete(xmlLogFile);
+                        }
+                    }
+                    else
+                    {
+                        Directory.CreateDirectory(xmlLogPath);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (DebugLog.IsDebug)
+                {
+                    DebugLog.LogDebugMessage("exception in DeleteXMLLogDirectory(): " + System.Environment.NewLine + ex.ToString());
+                }
+            }
+        }
+
+        private static bool DetectLogging()
+        {
+            try
+            {
+                var value = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + CommonUtils.GetHPPath() + "\\RenreNor").GetValue("Log");
+
+                if (value == null)
+                {
+                    return false;
+                }
+                else if (value.ToLower().Contains("true"))
+                {
+                    return true;
+                }
+                else
+                {
+                    //if DWord value different from true, disabling logs
+                    return false;
+                }
+            }
+            catch (Exception)
+            {
+                return true;
+            }
+        }
+
+        private static string Set64BitPath()
+        {
+            try
+            {
+                String wow = "";
+
+                if (Is64BitSystem())
+                {
+                    wow = "Wow6432Node\\";
+                }
+                return wow;
+            }
+            catch (Exception ex)
+            {
+                if (DebugLog.IsDebug)
+                {
+                    DebugLog.LogDebugMessage("exception in Set64BitPath(): " + System.Environment.NewLine + ex.ToString());
+                }
+                return "";
+            }
+        }
+
+        private static bool Is64BitSystem()
+        {
+            if (File.Exists(@"c:\windows\syswow64\notepad.exe"))
+                return true;
+            else
+                return false;
+        }
+    }
+}
