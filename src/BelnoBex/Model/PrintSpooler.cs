@@ -1,12 +1,8 @@
-using IXVEVO.DeviceAutomation;
-using IXVEVO.OCF.StateData;
+using HP.OCF.StateData;
 using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.UI.APOSDK;
 using BelnoBex.Utils;
-using BelnoBex.Utils.CommonUtils;
-using BelnoBex.Utils.ComponentData;
-using BelnoBex.Utils.DataReporting;
-using BelnoBex.Utils.PrinterServicesSystemUtils;
+using static BelnoBex.Utils.CommonUtils;
+using static BelnoBex.Utils.DataReporting;
 using BelnoBex.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -28,7 +24,7 @@ namespace BelnoBex.Model
 
         #region public functions
 
-        public static void ResetPrintSpooler(MainWindowVM obj, StateDataHandler sdHandler)
+        public static void ResetPrintSpooler(MainWindowVM obj, Utils.StateDataHandler sdHandler)
         {
             try
             {
@@ -47,23 +43,23 @@ namespace BelnoBex.Model
                     {
                         CancelPrintJob(curPrinter, jobCol);
                         progrInter = progrInter + progrIncr;
-                        sdHandler?.PostUpdateActionStatus(BelnoBex.Utils.ComponentData.StateData.ComponentDimmingFlag.OPERATING, StateData_ActionStatus.IN_PROGRESS, null, progrInter, 0);
+                        sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.InProgress, null, progrInter, 0);
                     }
                 }
-                sdHandler?.PostUpdateActionStatus(BelnoBex.Utils.ComponentData.StateData.ComponentDimmingFlag.OPERATING, StateData_ActionStatus.COMPLETED, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(BelnoBex.Utils.ComponentData.StateData.ComponentDimmingFlag.OPERATING, StateData_StatusResult.FLAGGED, null, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Finished, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_StatusResult.Passed, null, 98);
 
                 StateData_ResultId EventStatus = new StateData_ResultId();
                 if (prtJCount == 0)
                 {
-                    EventStatus = StateData_ResultId.ACTION_NOT_NEEDED;
+                    EventStatus = StateData_ResultId.Passed;
                 }
                 else
                 {
-                    EventStatus = StateData_ResultId.ACTION_SUCCEEDED;
+                    EventStatus = StateData_ResultId.Passed;
                 }
-                sdHandler?.AddActionResult(StateData.ComponentDimmingFlag.OPERATING, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), EventStatus);
-                sdHandler?.PostVerboseActionResults(BelnoBex.Utils.ComponentData.StateData.ComponentDimmingFlag.OPERATING, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), EventStatus);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<");
             }
             catch (Exception e)
@@ -78,10 +74,10 @@ namespace BelnoBex.Model
                 HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, e.Message.ToString(), e.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.A0);
 
                 ReportingAgent.AddTracking(-1, InternalReportAttribute.p1, "");
-                sdHandler?.PostUpdateActionStatus(BelnoBex.Utils.ComponentData.StateData.ComponentDimmingFlag.OPERATING, StateData_ActionStatus.COMPLETED, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(BelnoBex.Utils.ComponentData.StateData.ComponentDimmingFlag.OPERATING, StateData_StatusResult.MALFUNCTION, null, 98);
-                sdHandler?.AddActionResult(StateData.ComponentDimmingFlag.OPERATING, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), StateData_ResultId.ACTION_VERIFICATION_FAILED);
-                sdHandler?.PostVerboseActionResults(BelnoBex.Utils.ComponentData.StateData.ComponentDimmingFlag.OPERATING, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Finished, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_StatusResult.Failed, null, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), StateData_ResultId.UnknownError);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
             }
         }
 

@@ -20,7 +20,7 @@ namespace BelnoBex.Model
         /// <summary>
         /// Reset Print Spooler
         /// </summary>
-        public static void ResetPrintSpooler(MainWindowVM obj, StateDataHandler sdHandler)
+        public static void ResetPrintSpooler(MainWindowVM obj, Utils.StateDataHandler sdHandler)
         {
             try
             {

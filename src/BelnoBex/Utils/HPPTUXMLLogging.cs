@@ -8,7 +8,7 @@ namespace BelnoBex.Utils
 {
     public class HPPTUXMLLogging
     {
-        private static readonly string xmlLogPath = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\" + CommonUtils.GetHPPath() + "\\HP Support Framework\\Logs\\Application\\BelnoBex";
+        internal static readonly string xmlLogPath = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\" + CommonUtils.GetHPPath() + "\\HP Support Framework\\Logs\\Application\\BelnoBex";
         private static readonly string xmlLogFile = xmlLogPath + "\\BelnoBexLogFile.xml";
 
         public enum LogType

@@ -7,8 +7,8 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Threading;
-using IXVEVO.OCF.Common.AdsService;
-using IXVEVO.OCF.Common.Factory;
+using HP.OCF.Common.AdsService;
+using HP.OCF.Common.Factory;
 using IXVEVO.SupportFramework.Common.Utilities;
 using BelnoBex.Utils;
 using BelnoBex.ViewModel;
@@ -32,6 +32,12 @@ namespace BelnoBex.View.Overlays
         private IAdsService _adsService;
         private Dictionary<string, IDeviceAttributes> _deviceAttributes;
         private DispatcherTimer adsBannerTimer = new DispatcherTimer();
+
+        // The browser's DWebBrowserEvents2 event NewWindow3, raised when an ad opens a new window
+        private static readonly Guid DWebBrowserEvents2 = new Guid("34A715A0-6587-11D0-924A-0020AFC7AC4D");
+        private const int DISPID_NEWWINDOW3 = 273;
+        private delegate void NewWindow3EventHandler(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl);
+        private NewWindow3EventHandler _newWindow3Handler;
 
         [DllImport("wininet.dll")]
         private static extern bool InternetGetConnectedState(out int Description, int ReservedValue);
@@ -375,6 +381,32 @@ namespace BelnoBex.View.Overlays
 
             position.X += (this.Owner.Width - this.Width) / 2;
             return position;
+        }
+
+        private void SetHandlers()
+        {
+            _frameworkElement.IsVisibleChanged += _frameworkElement_IsVisibleChanged;
+            Owner.LocationChanged += PositionAndResize;
+            Owner.SizeChanged += PositionAndResize;
+            Owner.StateChanged += PositionAndResize;
+            if (_newWindow3Handler == null)
+            {
+                _newWindow3Handler = WindowsFormsHostOverlay_NewWindow3;
+                ComEventsHelper.Combine(_webBrowser.ActiveXInstance, DWebBrowserEvents2, DISPID_NEWWINDOW3, _newWindow3Handler);
+            }
+        }
+
+        private void RemoveHandlers()
+        {
+            _frameworkElement.IsVisibleChanged -= _frameworkElement_IsVisibleChanged;
+            Owner.LocationChanged -= PositionAndResize;
+            Owner.SizeChanged -= PositionAndResize;
+            Owner.StateChanged -= PositionAndResize;
+            if (_newWindow3Handler != null)
+            {
+                ComEventsHelper.Remove(_webBrowser.ActiveXInstance, DWebBrowserEvents2, DISPID_NEWWINDOW3, _newWindow3Handler);
+                _newWindow3Handler = null;
+            }
         }
 
         private void WindowsFormsHostOverlay_NewWindow3(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
