@@ -310,7 +310,7 @@ namespace BelnoBex.ViewModel
         {
             get
             {
-                if (_webBrowserVisibility == Visibility.Collapsed && IsOverlayVisible == Visibility.Collapsed)
+                if (_webBrowserVisibility == Visibility.Visible && IsOverlayVisible == Visibility.Collapsed)
                     return Visibility.Visible;
                 else
                     return Visibility.Collapsed;

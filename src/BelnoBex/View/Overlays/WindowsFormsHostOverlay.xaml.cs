@@ -389,6 +389,7 @@ namespace BelnoBex.View.Overlays
             Owner.LocationChanged += PositionAndResize;
             Owner.SizeChanged += PositionAndResize;
             Owner.StateChanged += PositionAndResize;
+            this.Loaded += PositionAndResize;
             if (_newWindow3Handler == null)
             {
                 _newWindow3Handler = WindowsFormsHostOverlay_NewWindow3;
@@ -402,6 +403,7 @@ namespace BelnoBex.View.Overlays
             Owner.LocationChanged -= PositionAndResize;
             Owner.SizeChanged -= PositionAndResize;
             Owner.StateChanged -= PositionAndResize;
+            this.Loaded -= PositionAndResize;
             if (_newWindow3Handler != null)
             {
                 ComEventsHelper.Remove(_webBrowser.ActiveXInstance, DWebBrowserEvents2, DISPID_NEWWINDOW3, _newWindow3Handler);
