@@ -13,6 +13,7 @@ namespace BelnoBex.Tests
     public class DebugLogTests : IDisposable
     {
         private const string DebugFlagKey = @"Software\MellaDor\HPSATest";
+        private const string OtherDebugFlagKey = @"Software\MellaDor\HPSATestOther";
         private readonly string _logFolder = Path.Combine(Path.GetTempPath(), "BelnoBexDebugLog" + Guid.NewGuid().ToString("N"));
 
         public DebugLogTests()
@@ -24,9 +25,11 @@ namespace BelnoBex.Tests
 
         public void Dispose()
         {
+            DebugLog.DebugFlagRegKeyPath = DebugFlagKey;
             SetDebugFlag("False");
             DebugLog.Init("BelnoBex");
             Registry.LocalMachine.DeleteSubKeyTree(DebugFlagKey, false);
+            Registry.LocalMachine.DeleteSubKeyTree(OtherDebugFlagKey, false);
             if (Directory.Exists(_logFolder))
             {
                 Directory.Delete(_logFolder, true);
@@ -40,13 +43,7 @@ namespace BelnoBex.Tests
             DebugLog.Init("BelnoBex");
             DebugLog.LogDebugMessage("============End session============");
 
-            // The log is written by background threads.
-            for (int wait = 0; wait < 100 && !LogHolds("============End session============"); wait++)
-            {
-                Thread.Sleep(50);
-                DebugLog.Flush(false);
-            }
-            Assert.True(LogHolds("============End session============"));
+            Assert.True(WaitForLogHolds("============End session============"));
         }
 
         [Fact]
@@ -60,12 +57,59 @@ namespace BelnoBex.Tests
             Assert.False(File.Exists(DebugLog.LogFile));
         }
 
-        private static void SetDebugFlag(string value)
+        [Fact]
+        public void InitUsesTheKeyAndFolderItIsGiven()
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(DebugFlagKey))
+            SetDebugFlag("False");
+            SetDebugFlag("True", OtherDebugFlagKey);
+            string otherFolder = Path.Combine(_logFolder, "Other");
+            DebugLog.Init(OtherDebugFlagKey, otherFolder, "BelnoBex");
+            DebugLog.LogDebugMessage("============End session============");
+
+            Assert.Equal(Path.Combine(otherFolder, "BelnoBex.log"), DebugLog.LogFile);
+            Assert.True(WaitForLogHolds("============End session============"));
+        }
+
+        [Fact]
+        public void TurningTheFlagOnWithoutItsKeyStartsTheLog()
+        {
+            DebugLog.IsDebug = false;
+            Registry.LocalMachine.DeleteSubKeyTree(DebugFlagKey, false);
+            DebugLog.Init("BelnoBex");
+            DebugLog.IsDebug = true;
+            DebugLog.LogDebugMessage("============End session============");
+
+            Assert.True(WaitForLogHolds("============End session============"));
+            Assert.True(LogHolds("DebugLog version"));
+        }
+
+        [Fact]
+        public void WritesTheSpecialLineWhenTheFlagIsOff()
+        {
+            SetDebugFlag("False");
+            DebugLog.Init("BelnoBex");
+            DebugLog.AppendSpeicalLineInLog("BelnoBex 1.0 started");
+
+            Assert.True(LogHolds("BelnoBex 1.0 started"));
+        }
+
+        private static void SetDebugFlag(string value, string keyPath = DebugFlagKey)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
             {
                 key.SetValue("debug", value);
             }
+        }
+
+        private bool WaitForLogHolds(string message)
+        {
+            // The log is written by background threads.
+            for (int wait = 0; wait < 100 && !LogHolds(message); wait++)
+            {
+                Thread.Sleep(50);
+                DebugLog.Flush(false);
+            }
+            return LogHolds(message);
         }
 
         private bool LogHolds(string message)

@@ -58,6 +58,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                     warningKey = Registry.LocalMachine.CreateSubKey(regPath);
                 }
                 warningKey.SetValue("WarnOnOpen", 0x0, RegistryValueKind.DWord);
+                warningKey.Close();
             }
             catch (Exception ex)
             {
@@ -96,12 +97,15 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                             keyExists = true;
                             break;
                         }
+                        warningKey?.Close();
+                        warningKey = null;
                     }
 
                     if (keyExists)
                     {
                         if (addKey)
                         {
+                            warningKey.Close();
                             warningKey = Registry.LocalMachine.OpenSubKey(regPath + "\\" + warningKeyName, true);
                         }
                     }
@@ -165,7 +169,9 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 }
                 rk.SetValue("", "URL: " + UrlProtocol + " Protocol");
                 rk.SetValue("URL Protocol", "");
+                RegistryKey protocolKey = rk;
                 rk = rk.CreateSubKey("shell\\open\\command");
+                protocolKey.Close();
                 rk.SetValue("", "\"" + exePath + "\" %1");
                 if (rk != null)
                 {
@@ -202,11 +208,11 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         {
             try
             {
-                Registry.ClassesRoot.DeleteSubKeyTree(UrlProtocol);
-                Registry.LocalMachine.DeleteSubKeyTree("Software\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol);
+                Registry.ClassesRoot.DeleteSubKeyTree(UrlProtocol, false);
+                Registry.LocalMachine.DeleteSubKeyTree("Software\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol, false);
                 if (Is64Bit())
                 {
-                    Registry.LocalMachine.DeleteSubKeyTree("Software\\Wow6432Node\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol);
+                    Registry.LocalMachine.DeleteSubKeyTree("Software\\Wow6432Node\\Microsoft\\Internet Explorer\\ProtocolExecute\\" + UrlProtocol, false);
                 }
 
                 AddOrRemoveSecurityWarningKey("Software\\Microsoft\\Internet Explorer\\Low Rights\\ElevationPolicy", exePath, false);

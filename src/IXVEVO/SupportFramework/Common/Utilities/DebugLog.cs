@@ -123,12 +123,12 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                     {
                         m_DebugFlagRegkey.SetValue("debug", m_IsDebug.ToString());
                         m_DebugFlagRegkey.Flush();
-                        InitializeLog(false);
                     }
                     catch (Exception)
                     {
                     }
                 }
+                InitializeLog(false);
             }
         }
 
@@ -167,7 +167,16 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             {
                 lock (MessageLock)
                 {
-                    m_Messages.Add(str);
+                    if (m_IsDebug)
+                    {
+                        m_Messages.Add(str);
+                    }
+                    else
+                    {
+                        // Nothing flushes the messages while the flag is off: write the line straight to the log.
+                        Directory.CreateDirectory(m_LogFolder);
+                        File.AppendAllText(m_logFileFullName, str + Environment.NewLine);
+                    }
                 }
             }
             catch (Exception ex)
@@ -194,7 +203,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 Path.Combine(m_LogFolder, "DebugLogException.txt"),
                 DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture) +
                 " in " + context + ": " + exp.ToString() +
-                "; m_LogFolder=" + m_LogFolder);
+                "; m_LogFolder=" + m_LogFolder + Environment.NewLine);
         }
 
         /// <summary>
@@ -208,13 +217,13 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             {
                 lock (MessageLock)
                 {
-                    if (m_Messages.Count >= 1)
+                    if (m_IsDebug && m_Messages.Count >= 1)
                     {
-                        m_Messages.Insert(m_Messages.Count - 1, str);
+                        m_Messages[m_Messages.Count - 1] += str;
                     }
                     else
                     {
-                        m_Messages.Add(str + " (Failed to Append to the previous line)");
+                        AppendSpeicalLineInLog(str + " (Failed to Append to the previous line)");
                     }
                 }
             }
@@ -297,7 +306,11 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         {
             //Initialize the debugflag registry
 
-            if (m_DebugFlagRegKeyPath == string.Empty)
+            if (!string.IsNullOrEmpty(debugFlagRegKeyPath))
+            {
+                m_DebugFlagRegKeyPath = debugFlagRegKeyPath;
+            }
+            else if (m_DebugFlagRegKeyPath == string.Empty)
             {
                 m_DebugFlagRegKeyPath = @"Software\" +
                     (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "windows\\syswow64\\notepad.exe") ? @"Wow6432Node\" :
@@ -306,7 +319,11 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             }
             debugFlagRegKeyPath = m_DebugFlagRegKeyPath;
 
-            if (m_LogFolder == string.Empty)
+            if (!string.IsNullOrEmpty(logFolder))
+            {
+                m_LogFolder = logFolder;
+            }
+            else if (m_LogFolder == string.Empty)
             {
                 m_LogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MellaDor\IXVEVO Support Framework\Debug");
             }
@@ -380,6 +397,16 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         {
             if (m_IsDebug)
             {
+                try
+                {
+                    //Be sure the containing folder exists: the flag may have been set after Init.
+                    Directory.CreateDirectory(m_LogFolder);
+                }
+                catch (Exception)
+                {
+                    //Logging will not succeed later, but nothing more to do here.
+                }
+
                 if (usePIDPrefix)
                 {
                     //NOTE: this is a fix for the scenario that there are multiple instances.
@@ -388,8 +415,15 @@ namespace IXVEVO.SupportFramework.Common.Utilities
 
                 //Create a collection that can be used to record the messages. Set so we can monitor
                 //changes to the collection.  When changed, we will flush the contents of the collection.
-                m_Messages = new ObservableCollection<string>();
-                m_Messages.CollectionChanged += new NotifyCollectionChangedEventHandler(_messages_CollectionChanged);
+                //Once made, it is kept, so that the messages still waiting are not lost.
+                lock (MessageLock)
+                {
+                    if (m_Messages == null)
+                    {
+                        m_Messages = new ObservableCollection<string>();
+                        m_Messages.CollectionChanged += new NotifyCollectionChangedEventHandler(_messages_CollectionChanged);
+                    }
+                }
 
                 //This creates a blank spot in the log.
                 LogDebugMessage(null);
@@ -560,39 +594,38 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 return;
             }
 
-            if (indent == DebugLog.IndentType.Indent)
+            lock (MessageLock)
             {
-                m_IndentCount += 2;
-            }
-            else if (indent == DebugLog.IndentType.Outdent)
-            {
-                m_IndentCount -= 2;
-                if (m_IndentCount < 0)
+                if (indent == DebugLog.IndentType.Indent)
                 {
-                    m_IndentCount = 0;
+                    m_IndentCount += 2;
                 }
-                m_IndentStr = m_IndentCount > 0 ? string.Empty.PadRight(m_IndentCount) : string.Empty;
-            }
+                else if (indent == DebugLog.IndentType.Outdent)
+                {
+                    m_IndentCount -= 2;
+                    if (m_IndentCount < 0)
+                    {
+                        m_IndentCount = 0;
+                    }
+                    m_IndentStr = m_IndentCount > 0 ? string.Empty.PadRight(m_IndentCount) : string.Empty;
+                }
 
-            try
-            {
-                lock (MessageLock)
+                try
                 {
                     if (logMessage != null)
                     {
                         m_Messages.Add(DateTime.Now.ToString() + PIDPrefix + ": " + m_IndentStr + logMessage);
                     }
                 }
+                catch
+                {
+                    // Do nothing.  Just don't break the main code
+                }
 
-            }
-            catch
-            {
-                // Do nothing.  Just don't break the main code
-            }
-
-            if (indent == DebugLog.IndentType.Indent)
-            {
-                m_IndentStr = string.Empty.PadRight(m_IndentCount);
+                if (indent == DebugLog.IndentType.Indent)
+                {
+                    m_IndentStr = string.Empty.PadRight(m_IndentCount);
+                }
             }
         }
 
