@@ -142,9 +142,12 @@ namespace BelnoBex.Model
         public static int GetPrintJobsCount()
         {
             int result = 0;
-            ManagementObjectSearcher searcher =
-           new ManagementObjectSearcher(@"SELECT * FROM Win32_PrintJob");
-            result = searcher.Get().Count;
+            using (ManagementObjectSearcher searcher =
+           new ManagementObjectSearcher(@"SELECT * FROM Win32_PrintJob"))
+            using (ManagementObjectCollection printJobs = searcher.Get())
+            {
+                result = printJobs.Count;
+            }
             return result;
         }
         //Pause Print Job
@@ -192,7 +195,7 @@ namespace BelnoBex.Model
                 {
                     if (!string.IsNullOrEmpty(strStatus))
                     {
-                        if (int.Parse(strStatus) != 0x400 || int.Parse(strStatus) != 0x20 || int.Parse(strStatus) != 0x40)
+                        if (int.Parse(strStatus) != 0x400 && int.Parse(strStatus) != 0x20 && int.Parse(strStatus) != 0x40)
                         {
                             mo.Delete();
                         }

@@ -69,7 +69,7 @@ namespace BelnoBex.Model
                 IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============================================================ PSDR CLEAN UP END ============================================================ ", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 
                 sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Finished, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Passed, null, 98);
+                sdHandler?.PostCondensedActionResults(0, resultId == StateData_ResultId.Passed ? StateData_StatusResult.Passed : StateData_StatusResult.Failed, null, 98);
                 sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), resultId);
                 sdHandler?.PostVerboseActionResults(0, 98);
 

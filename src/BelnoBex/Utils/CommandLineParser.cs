@@ -92,7 +92,7 @@ namespace BelnoBex.Utils
                 }
                 allParams = allParams.Trim();
 
-                if (allParams.Substring(allParams.Length - 1) == "/")
+                if (allParams.Substring(allParams.Length - 1) == "/" && !allParams.ToLower().Equals(launcherprotocol))
                     allParams = allParams.Substring(0, allParams.Length - 1);
                 if (Debug.IsDebug)
                 {

@@ -52,6 +52,7 @@ namespace BelnoBex.Utils
                 {
                     Debug.LogDebugMessage("Exception on CustomProtocolManager() => " + ex.Message);
                 }
+                ParsingError = true;
             }
         }
 
@@ -121,9 +122,11 @@ namespace BelnoBex.Utils
             {
                 CreateRegistryEntry();
 
-                RegistryKey regKey = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                regKey.SetValue("StateDataSupport", true);
-                regKey.SetValue("StateDataSupportVersion", "1.0.0.0");
+                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    regKey.SetValue("StateDataSupport", true);
+                    regKey.SetValue("StateDataSupportVersion", "1.0.0.0");
+                }
             }
             catch (Exception e)
             {
@@ -139,9 +142,11 @@ namespace BelnoBex.Utils
         {
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(_keyName, true);
-                regKey.DeleteValue("StateDataSupport");
-                regKey.DeleteValue("StateDataSupportVersion");
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(_keyName, true))
+                {
+                    regKey.DeleteValue("StateDataSupport");
+                    regKey.DeleteValue("StateDataSupportVersion");
+                }
             }
             catch (Exception e)
             {
@@ -162,8 +167,9 @@ namespace BelnoBex.Utils
 
                 if (rkResources == null)
                 {
-                    Registry.LocalMachine.CreateSubKey(_subKeyName);
+                    rkResources = Registry.LocalMachine.CreateSubKey(_subKeyName);
                 }
+                rkResources.Close();
             }
             catch (Exception e)
             {

@@ -134,6 +134,7 @@ namespace BelnoBex.Utils
                     }
                 }
             }
+            reader.Close();
             return tmpStr.ToString();
         }
 
@@ -187,7 +188,9 @@ namespace BelnoBex.Utils
         {
             try
             {
-                var value = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + CommonUtils.GetHPPath() + "\\RenreNor").GetValue("Log");
+                var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + CommonUtils.GetHPPath() + "\\RenreNor");
+                var value = key.GetValue("Log")?.ToString();
+                key.Close();
 
                 if (value == null)
                 {
@@ -233,7 +236,7 @@ namespace BelnoBex.Utils
 
         private static bool Is64BitSystem()
         {
-            if (File.Exists(@"c:\windows\syswow64\notepad.exe"))
+            if (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "windows\\syswow64\\notepad.exe"))
                 return true;
             else
                 return false;

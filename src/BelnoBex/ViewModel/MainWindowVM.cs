@@ -252,7 +252,7 @@ namespace BelnoBex.ViewModel
             {
                 _overlayvisible = value;
                 OnPropertyChanged("IsOverlayVisible");
-                WebBrowserOverlayVisibility = WebBrowserOverlayVisibility;
+                OnPropertyChanged("WebBrowserOverlayVisibility");
             }
         }
 
@@ -425,7 +425,7 @@ namespace BelnoBex.ViewModel
                 Model.PrintSpoolerPSDR.ResetPrintSpooler(this, StateDataHelper.StateDataHandlerObject);
                 Thread.Sleep(5000);
 
-                Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     IsPrintSpoolerRunning = System.Windows.Visibility.Collapsed;
                     IsPrintSpoolerReset = System.Windows.Visibility.Visible;
@@ -435,7 +435,7 @@ namespace BelnoBex.ViewModel
             {
                 Model.PrintSpoolerPSDR.ResetPrintSpooler(this, StateDataHelper.StateDataHandlerObject);
 
-                Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     IsPrintSpoolerRunning = System.Windows.Visibility.Collapsed;
                     IsPrintSpoolerWithoutJobs = System.Windows.Visibility.Visible;
@@ -488,10 +488,12 @@ namespace BelnoBex.ViewModel
             {
                 string hpPath = HPSACommon.Set64BitPath() + CommonUtils.GetHPPath();
                 string subKeyName = "SOFTWARE\\" + hpPath + "\\HPActiveSupport\\Resources\\BelnoBex";
-                RegistryKey hpssKey = Registry.LocalMachine.OpenSubKey(subKeyName, true);  //Need CreateSubKey() to create the missing folders.
-                DateTime utcNow = DateTime.Now.ToUniversalTime();
-                hpssKey.SetValue("LastRun", utcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"));
-                hpssKey.SetValue("OverallResult", ((int)resultId));
+                using (RegistryKey hpssKey = Registry.LocalMachine.OpenSubKey(subKeyName, true))  //Need CreateSubKey() to create the missing folders.
+                {
+                    DateTime utcNow = DateTime.Now.ToUniversalTime();
+                    hpssKey.SetValue("LastRun", utcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+                    hpssKey.SetValue("OverallResult", ((int)resultId));
+                }
             }
             catch (Exception ex)
             {

@@ -24,12 +24,14 @@ namespace BelnoBex.ViewModel
         {
             get
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\" + CommonUtils.GetHPPath() + "\\HPSF\\BelnoBex\\", false);
-                if (key == null)
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\" + CommonUtils.GetHPPath() + "\\HPSF\\BelnoBex\\", false))
                 {
-                    return false;
+                    if (key == null)
+                    {
+                        return false;
+                    }
+                    return !Convert.ToBoolean(key.GetValue("welcome", "True"));
                 }
-                return !Convert.ToBoolean(key.GetValue("welcome", "True"));
 
             }
             set
@@ -41,7 +43,7 @@ namespace BelnoBex.ViewModel
                     {
                         key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + CommonUtils.GetHPPath() + "\\HPSF\\BelnoBex\\");
                     }
-                    if (!value)
+                    if (value)
                     {
                         key.SetValue("welcome", "False");
                     }
@@ -49,6 +51,7 @@ namespace BelnoBex.ViewModel
                     {
                         key.SetValue("welcome", "True");
                     }
+                    key.Close();
 
                 }
                 catch (Exception ex)
@@ -96,7 +99,7 @@ namespace BelnoBex.ViewModel
                 Navigator.SetOverlayVisibility(false);
                 if (ChkIsDoNotShowMessageSelected)
                 {
-                    IsHideWelcome = false;
+                    IsHideWelcome = true;
                 }
                 MainWindow.IsPrintSpoolerRunning = System.Windows.Visibility.Visible;
                 MainWindow.ResetPrintSpooler();

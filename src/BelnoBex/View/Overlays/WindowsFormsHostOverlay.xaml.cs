@@ -218,8 +218,9 @@ namespace BelnoBex.View.Overlays
                         attributes.Add(_deviceAttributes[key]);
                         break;
                     }
+                    deviceKey = deviceKey ?? key;
                 }
-                if (!string.IsNullOrEmpty(deviceKey) && _deviceAttributes.ContainsKey(deviceKey)) //second priority
+                if (attributes.Count == 0 && !string.IsNullOrEmpty(deviceKey) && _deviceAttributes.ContainsKey(deviceKey)) //second priority
                 {
                     attributes.Add(_deviceAttributes[deviceKey]);
                 }
@@ -415,11 +416,16 @@ namespace BelnoBex.View.Overlays
         {
             try
             {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                // Only a web page is opened: an ad may ask for any URL or scheme.
+                Uri url;
+                if (Uri.TryCreate(bstrUrl, UriKind.Absolute, out url) && (url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps))
                 {
-                    FileName = bstrUrl,
-                    UseShellExecute = true
-                });
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                    {
+                        FileName = url.AbsoluteUri,
+                        UseShellExecute = true
+                    });
+                }
             }
             catch (Exception ex)
             {
@@ -487,8 +493,8 @@ namespace BelnoBex.View.Overlays
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
                 request.Method = "HEAD";
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                response.Close();
                 isUrlValid = response.StatusCode == HttpStatusCode.OK;
+                response.Close();
             }
             catch (Exception ex)
             {
