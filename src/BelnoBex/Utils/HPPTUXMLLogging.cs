@@ -236,7 +236,7 @@ namespace BelnoBex.Utils
 
         private static bool Is64BitSystem()
         {
-            if (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "windows\\syswow64\\notepad.exe"))
+            if (CustomProtocol.Is64Bit())
                 return true;
             else
                 return false;
