@@ -50,7 +50,7 @@ namespace BelnoBex.Model
                     List<PsdrTestResponse> resultList = CancelPrintJob(new List<TestId> { TestId.ClearQueue, TestId.ClearErroredJobs }, printQueueName);
 
                     progressPercent = progressPercent + progressBarUnit;
-                    sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.InProgress, null, progressPercent);
+                    sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.InProgress, null, progressPercent);
 
                     foreach (var result in resultList)
                     {
@@ -68,10 +68,10 @@ namespace BelnoBex.Model
                 }
                 IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============================================================ PSDR CLEAN UP END ============================================================ ", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 
-                sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Finished, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, resultId == StateData_ResultId.Passed ? StateData_StatusResult.Passed : StateData_StatusResult.Failed, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), resultId);
-                sdHandler?.PostVerboseActionResults(0, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Finished, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, resultId == StateData_ResultId.Passed ? StateData_StatusResult.Passed : StateData_StatusResult.Failed, null, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A3.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), resultId);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
 
                 // End Reset Print Spooler Logs
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<");
@@ -88,10 +88,10 @@ namespace BelnoBex.Model
                 HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message.ToString(), ex.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.A0);
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
 
-                sdHandler?.PostUpdateActionStatus(0, StateData_ActionStatus.Finished, null, 100, 98);
-                sdHandler?.PostCondensedActionResults(0, StateData_StatusResult.Failed, null, 98);
-                sdHandler?.AddActionResult(0, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), StateData_ResultId.UnknownError);
-                sdHandler?.PostVerboseActionResults(0, 98);
+                sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Finished, null, 100, 98);
+                sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_StatusResult.Failed, null, 98);
+                sdHandler?.AddActionResult((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, HPPTUXMLLogging.LogXMLInternalCode.A0.ToString(), obj.HCSettings.getResourceTranslation("TaskName1"), StateData_ResultId.UnknownError);
+                sdHandler?.PostVerboseActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, 98);
 
             }
         }
