@@ -34,7 +34,7 @@ namespace BelnoBex.Model
                 LogWrite.AddEntry("Printers detected: " + printersCol.Count + ".");
                 int prtJCount = GetPrintJobsCount();
                 int progrInter = 0;
-                int progrIncr = prtJCount > 0 ? (int)(100 / prtJCount) : 100;
+                int progrIncr = prtJCount > 0 ? 100 / prtJCount : 100;
                 foreach (string curPrinter in printersCol)
                 {
                     var jobIdsCol = GetPrintJobIdsCollection(curPrinter);
@@ -49,7 +49,7 @@ namespace BelnoBex.Model
                 sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Finished, null, 100, 98);
                 sdHandler?.PostCondensedActionResults((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_StatusResult.Passed, null, 98);
 
-                StateData_ResultId EventStatus = new StateData_ResultId();
+                StateData_ResultId EventStatus;
                 if (prtJCount == 0)
                 {
                     EventStatus = StateData_ResultId.Passed;
@@ -69,9 +69,9 @@ namespace BelnoBex.Model
                     DebugLog.LogDebugMessage("exception in PrintSpooler ResetPrintSpooler(): " + System.Environment.NewLine + e.ToString());
                 }
 
-                LogWrite.AddEntry("FATAL ERROR-" + e.GetType().ToString() + "-Class: BelnoBex.Model.PrintSpooler: " + e.Message.ToString());
+                LogWrite.AddEntry("FATAL ERROR-" + e.GetType().ToString() + "-Class: BelnoBex.Model.PrintSpooler: " + e.Message);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<<<");
-                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, e.Message.ToString(), e.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.A0);
+                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, e.Message, e.Message, HPPTUXMLLogging.LogXMLInternalCode.A0);
 
                 ReportingAgent.AddTracking(-1, InternalReportAttribute.p1, "");
                 sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Finished, null, 100, 98);
@@ -104,7 +104,7 @@ namespace BelnoBex.Model
             foreach (ManagementObject mo in searcher.Get())
             {
                 string nameStr = mo.Properties["Name"].Value.ToString();
-                char[] delimiter = new char[] { Convert.ToChar(",") };
+                char[] delimiter = new char[] { ',' };
                 string printJobPrinterName = nameStr.Split(delimiter)[0];
                 string printJobDocument = mo.Properties["Document"].Value.ToString();
                 if (String.Compare(printJobPrinterName, printerName, true) == 0)
@@ -126,7 +126,7 @@ namespace BelnoBex.Model
             foreach (ManagementObject mo in searcher.Get())
             {
                 string nameStr = mo.Properties["Name"].Value.ToString();
-                char[] delimiter = new char[] { Convert.ToChar(",") };
+                char[] delimiter = new char[] { ',' };
                 string printJobPrinterName = nameStr.Split(delimiter)[0];
                 string printJobId = nameStr.Split(delimiter)[1];
                 string printJobDocument = mo.Properties["Document"].Value.ToString();
@@ -161,13 +161,13 @@ namespace BelnoBex.Model
             foreach (ManagementObject mo in searcher.Get())
             {
                 string nameStr = mo.Properties["Name"].Value.ToString();
-                char[] delimiter = new char[] { Convert.ToChar(",") };
+                char[] delimiter = new char[] { ',' };
                 string printJobPrinterName = nameStr.Split(delimiter)[0];
                 int printJobId = Convert.ToInt32(nameStr.Split(delimiter)[1]);
                 string printJobDocument = mo.Properties["Document"].Value.ToString();
                 if (String.Compare(printJobPrinterName, printerName, true) == 0 && printJobId == printJobID)
                 {
-                    var resultCollection = mo.InvokeMethod("Pause", null);
+                    mo.InvokeMethod("Pause", null);
                     result = true;
                     break;
                 }
@@ -186,7 +186,7 @@ namespace BelnoBex.Model
             foreach (ManagementObject mo in searcher.Get())
             {
                 string nameStr = mo.Properties["Name"].Value.ToString();
-                char[] delimiter = new char[] { Convert.ToChar(",") };
+                char[] delimiter = new char[] { ',' };
                 string printJobPrinterName = nameStr.Split(delimiter)[0];
                 int printJobId = Convert.ToInt32(nameStr.Split(delimiter)[1]);
                 string printJobDocument = mo.Properties["Document"].Value.ToString();

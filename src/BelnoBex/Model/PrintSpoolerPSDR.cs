@@ -83,9 +83,9 @@ namespace BelnoBex.Model
                 {
                     DebugLog.LogDebugMessage("exception in PrintSpooler ResetPrintSpooler(): " + System.Environment.NewLine + ex.ToString());
                 }
-                LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: " + "BelnoBex.Model.PrintSpooler: " + ex.Message.ToString());
+                LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: " + "BelnoBex.Model.PrintSpooler: " + ex.Message);
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>PrintSpooler Reset END<<<<<<<<<<<<<<<<<<<");
-                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message.ToString(), ex.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.A0);
+                HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.PrintSpooler, HPPTUXMLLogging.LogType.Error, ex.Message, ex.Message, HPPTUXMLLogging.LogXMLInternalCode.A0);
                 CommonUtils.ReportingAgent.AddTracking(-1, DataReporting.InternalReportAttribute.p1, "");
 
                 sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.Finished, null, 100, 98);
@@ -151,8 +151,7 @@ namespace BelnoBex.Model
             };
 
             PrintScanDoctor printScanDoctor = new PrintScanDoctor();
-            var groupTestResultList = new List<PsdrTestResponse>();
-            groupTestResultList = printScanDoctor.RunMultipleTests(groupTestRequest) as List<PsdrTestResponse>;
+            var groupTestResultList = printScanDoctor.RunMultipleTests(groupTestRequest) as List<PsdrTestResponse>;
 
             DebugLog.LogDebugMessage("--- Item responseList count: " + groupTestResultList.Count.ToString() + " ", DebugLog.IndentType.None);
             int itemNum = 0;
