@@ -107,7 +107,7 @@ namespace BelnoBex.Utils
                 }
                 else if (sLoweredArg.StartsWith(launcherprotocol))
                 {
-                    int actlen = sLoweredArg.Length; ; // get actual length
+                    int actlen = sLoweredArg.Length; // get actual length
                     int protolen = launcherprotocol.Length; // get actual length
 
                     if (actlen > protolen) // Retrieve parameters
@@ -126,7 +126,6 @@ namespace BelnoBex.Utils
                         return false;
                     }
 
-                    launcher.Substring(0, queryStringIndex + 1);
                     launcher = launcher.Substring(queryStringIndex + 1);
                     if (string.IsNullOrEmpty(launcher))
                     {

@@ -398,7 +398,7 @@ namespace BelnoBex.ViewModel
         {
             string[] data = CommonUtils.CurrentLocale.Split('-');
             string LanguageCode = data[0];
-            string CountryCode = data[1]; ;
+            string CountryCode = data[1];
 
             StateDataHelper.StateDataHandlerObject = new Utils.StateDataHandler(CommandLineParser.SessionId, CommandLineParser.IsStateDataEnabled, CommandLineParser.IsVerboseMode, CommandLineParser.Source, CountryCode, LanguageCode, CommonUtils.AppVersion,CommandLineParser.Context);
 
