@@ -28,7 +28,7 @@ namespace BelnoBex.Model
                 System.Collections.Generic.IDictionary<string, System.Reflection.Assembly> psdrAssemblies = new System.Collections.Generic.Dictionary<string, System.Reflection.Assembly>();
                 // *** Point to the directory where assemblies are deployed and load all the assemblies in first place
                 Directory.SetCurrentDirectory(CommonUtils.AppPath);
-                string psdrAssembliesPath = GetmPSDRAssembliesPath();
+                string psdrAssembliesPath = GetPSDRAssembliesPath();
                 foreach (string dllName in psdrFileList)
                 {
                     Assembly assembly = Assembly.LoadFrom(Path.Combine(psdrAssembliesPath, dllName));
@@ -59,7 +59,7 @@ namespace BelnoBex.Model
         }
         // returns assembly folderPath
         [SuppressMessage("ReSharper", "PossibleNullReferenceException")]
-        private static string GetmPSDRAssembliesPath()
+        private static string GetPSDRAssembliesPath()
         {
             var folderPath = string.Empty;
             try
@@ -88,7 +88,7 @@ namespace BelnoBex.Model
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage("Exception in GetmPSDRAssembliesPath(): " + ex.Message);
+                    DebugLog.LogDebugMessage("Exception in GetPSDRAssembliesPath(): " + ex.Message);
                 }
             }
 

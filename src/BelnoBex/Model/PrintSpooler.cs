@@ -39,9 +39,9 @@ namespace BelnoBex.Model
                 {
                     var jobIdsCol = GetPrintJobIdsCollection(curPrinter);
                     LogWrite.AddEntry("Jobs to delete for Printer: '" + curPrinter + "' : " + jobIdsCol.Count + ".");
-                    foreach (int jobCol in jobIdsCol)
+                    foreach (int jobId in jobIdsCol)
                     {
-                        CancelPrintJob(curPrinter, jobCol);
+                        CancelPrintJob(curPrinter, jobId);
                         progrInter = progrInter + progrIncr;
                         sdHandler?.PostUpdateActionStatus((int)StateDataHelper.ActionsIDs.ResetPrintSpooler, StateData_ActionStatus.InProgress, null, progrInter, 0);
                     }

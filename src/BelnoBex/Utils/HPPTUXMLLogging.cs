@@ -32,29 +32,29 @@ namespace BelnoBex.Utils
 
         public static void AddErrorLog(LogXMLElementName element, LogType type, string message, string recomendation, LogXMLInternalCode internalCode)
         {
-            XmlDocument xmlTest = new XmlDocument();
-            xmlTest.XmlResolver = null;
+            XmlDocument xmlLog = new XmlDocument();
+            xmlLog.XmlResolver = null;
             try
             {
-                xmlTest.Load(xmlLogFile);
+                xmlLog.Load(xmlLogFile);
                 //This is where we add the based node
-                XmlNode nodeTest = xmlTest.SelectSingleNode("/BelnoBex-Log/" + element);
-                var nodeChild = xmlTest.CreateElement(type.ToString());
+                XmlNode elementNode = xmlLog.SelectSingleNode("/BelnoBex-Log/" + element);
+                var nodeChild = xmlLog.CreateElement(type.ToString());
 
-                XmlAttribute internalCodeAtt = xmlTest.CreateAttribute("internalErrorCode");
+                XmlAttribute internalCodeAtt = xmlLog.CreateAttribute("internalErrorCode");
                 internalCodeAtt.Value = internalCode.ToString();
                 nodeChild.Attributes.Append(internalCodeAtt);
 
-                var recomendationAtt = xmlTest.CreateAttribute("recomendation");
+                var recomendationAtt = xmlLog.CreateAttribute("recomendation");
                 recomendationAtt.Value = recomendation;
                 nodeChild.Attributes.Append(recomendationAtt);
 
-                var messageAtt = xmlTest.CreateAttribute("message");
+                var messageAtt = xmlLog.CreateAttribute("message");
                 messageAtt.Value = message;
                 nodeChild.Attributes.Append(messageAtt);
 
-                nodeTest.AppendChild(nodeChild);
-                xmlTest.Save(xmlLogFile);
+                elementNode.AppendChild(nodeChild);
+                xmlLog.Save(xmlLogFile);
             }
             catch(Exception ex)
             {
@@ -69,20 +69,20 @@ namespace BelnoBex.Utils
         {
             try
             {
-                XmlDocument xmlTest = new XmlDocument();
+                XmlDocument xmlLog = new XmlDocument();
 
                 //This Creates the root node.
-                XmlNode root = xmlTest.CreateElement("BelnoBex-Log");
-                xmlTest.AppendChild(root);
+                XmlNode root = xmlLog.CreateElement("BelnoBex-Log");
+                xmlLog.AppendChild(root);
 
                 //This Creates the base node
-                XmlNode nodeBase = xmlTest.CreateElement(LogXMLElementName.PrintSpooler.ToString());
+                XmlNode nodeBase = xmlLog.CreateElement(LogXMLElementName.PrintSpooler.ToString());
                 root.AppendChild(nodeBase);
 
                 CreateXMLLogDirectory();
 
                 //USed to save the log file.
-                xmlTest.Save(xmlLogFile);
+                xmlLog.Save(xmlLogFile);
             }
             catch (Exception ex)
             {

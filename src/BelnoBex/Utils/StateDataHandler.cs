@@ -33,10 +33,10 @@ namespace BelnoBex.Utils
         {
             if (CommandLineParser.IsStateDataEnabled)
             {
-                int ms = (int)HPPSSettings.StateDataPostingInterval;
-                if (ms <= 15)
+                int seconds = (int)HPPSSettings.StateDataPostingInterval;
+                if (seconds <= 15)
                 {
-                    System.Threading.Thread.Sleep(ms * 1000);
+                    System.Threading.Thread.Sleep(seconds * 1000);
                 }
                 else
                 {

@@ -448,10 +448,10 @@ namespace BelnoBex.View.Overlays
             try
             {
                 pHPFrameworkService = CommonUtils.InvokeHPFrameworkServiceInterface<object>("Instance", null, null);
-                var _apikey = CommonUtils.InvokeHPFrameworkServiceInterface<Dictionary<string, string>>("GetHostAndKey", null, pHPFrameworkService);
-                if (_apikey.Count > 0)
+                var hostAndKey = CommonUtils.InvokeHPFrameworkServiceInterface<Dictionary<string, string>>("GetHostAndKey", null, pHPFrameworkService);
+                if (hostAndKey.Count > 0)
                 {
-                    var eKeys = _apikey.Values.GetEnumerator();
+                    var eKeys = hostAndKey.Values.GetEnumerator();
                     if (eKeys.MoveNext())
                     {
                         apikey = eKeys.Current.ToString();
@@ -512,8 +512,8 @@ namespace BelnoBex.View.Overlays
             bool isInternetAvailbale = false;
             try
             {
-                int ByRef;
-                isInternetAvailbale = InternetGetConnectedState(out ByRef, 0);
+                int description;
+                isInternetAvailbale = InternetGetConnectedState(out description, 0);
             }
             catch (Exception ex)
             {
