@@ -302,8 +302,8 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 {
                     if (line.Contains("Path="))
                     {
-                        string str2 = line.Split(new string[] { "=" }, StringSplitOptions.None)[1];
-                        string handlerPath = Path.Combine(Path.Combine(ffPath, str2), "handlers.json");
+                        string profileFolder = line.Split(new string[] { "=" }, StringSplitOptions.None)[1];
+                        string handlerPath = Path.Combine(Path.Combine(ffPath, profileFolder), "handlers.json");
                         if (File.Exists(handlerPath))
                             return handlerPath;
                     }
