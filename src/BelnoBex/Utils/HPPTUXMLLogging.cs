@@ -188,7 +188,7 @@ namespace BelnoBex.Utils
         {
             try
             {
-                var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + CommonUtils.GetHPPath() + "\\RenreNor");
+                var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + HPSACommon.Set64BitPath() + CommonUtils.GetHPPath() + "\\RenreNor");
                 var value = key.GetValue("Log")?.ToString();
                 key.Close();
 
@@ -210,36 +210,6 @@ namespace BelnoBex.Utils
             {
                 return true;
             }
-        }
-
-        private static string Set64BitPath()
-        {
-            try
-            {
-                String wow = "";
-
-                if (Is64BitSystem())
-                {
-                    wow = "Wow6432Node\\";
-                }
-                return wow;
-            }
-            catch (Exception ex)
-            {
-                if (DebugLog.IsDebug)
-                {
-                    DebugLog.LogDebugMessage("exception in Set64BitPath(): " + System.Environment.NewLine + ex.ToString());
-                }
-                return "";
-            }
-        }
-
-        private static bool Is64BitSystem()
-        {
-            if (CustomProtocol.Is64Bit())
-                return true;
-            else
-                return false;
         }
     }
 }

@@ -313,7 +313,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             else if (m_DebugFlagRegKeyPath == string.Empty)
             {
                 m_DebugFlagRegKeyPath = @"Software\" +
-                    (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "windows\\syswow64\\notepad.exe") ? @"Wow6432Node\" :
+                    (CustomProtocol.Is64Bit() ? @"Wow6432Node\" :
                     string.Empty) +
                     @"MellaDor\HPSATest";
             }
